@@ -107,7 +107,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 int result = BSSDK.BS_ReadLogCache(_handle, ref nLogCount, pLogRecord);
                 for (int i = 0; i < nLogCount; i++)
                 {
-                    BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt32() + (i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
+                    BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
                     if (record.userID != 0 && record.eventType != 23)
                     {
                         DateTime timeWatermark = (new DateTime(1970, 1, 1)).AddSeconds((double)record.eventTime);
@@ -502,9 +502,9 @@ namespace SupremaBioLiteNetDeviceConnector
                 for (int i = 0; i < numberOfFingers; i++)
                 {
                     fingerChecksum = 0;
-                    for (int end = (i * TEMPLATE_SIZE * 2); end < TEMPLATE_SIZE * 2; end++)
+                    for (int end = (i * TEMPLATE_SIZE * 2); end < (i + 1) * TEMPLATE_SIZE * 2; end++)
                     {
-                        fingerChecksum += templates[i];
+                        fingerChecksum += templates[end];
                     }
 
                     BSSuprema.fingerChecksum[i] = (ushort)fingerChecksum;
@@ -617,7 +617,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 }
                 for (int i = 0; i < nUserCount; i++)
                 {
-                    userHdrs[i] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(pUserAllData.ToInt32() + (i * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)))), typeof(BSSDK.BEUserHdr));
+                    userHdrs[i] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(pUserAllData.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)))), typeof(BSSDK.BEUserHdr));
                     dtFingerTemplates = GetUserTemplates(userHdrs[i].userID, userHdrs[i].numOfFinger);
 
                     int accessLevel = 0;
@@ -794,9 +794,15 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 string firmware = string.Empty;
                 IntPtr sysInfoHdr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSSysInfoConfig)));
+                if (BSSDK.BS_ReadSysInfoConfig(this._handle, sysInfoHdr) != 0)
+                {
+                    Marshal.FreeHGlobal(sysInfoHdr);
+                    throw new System.Exception();
+                }
 
                 BSSDK.BSSysInfoConfig sysInfo = new BSSDK.BSSysInfoConfig();
                 sysInfo = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(sysInfoHdr, typeof(BSSDK.BSSysInfoConfig));
+                firmware = sysInfo.firmwareVersion;
 
                 Marshal.FreeHGlobal(sysInfoHdr);
 
@@ -856,7 +862,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 IntPtr pLogRecord = Marshal.AllocHGlobal(count * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
                 do
                 {
-                    IntPtr offSet = new IntPtr(pLogRecord.ToInt32() + (totalRead * Marshal.SizeOf(typeof(BSSDK.BSLogRecord))));
+                    IntPtr offSet = new IntPtr(pLogRecord.ToInt64() + (totalRead * Marshal.SizeOf(typeof(BSSDK.BSLogRecord))));
                     if (totalRead == 0)
                     {
                         result = BSSDK.BS_ReadLog(this._handle, 0, 0, ref succRead, offSet);
@@ -878,7 +884,7 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 for (int j = 0; j < totalRead; j++)
                 {
-                    BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt32() + (j * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
+                    BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt64() + (j * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
                     if (record.userID > 0 && record.userID < Int32.MaxValue)
                     {
                         DateTime timeWatermark = (new DateTime(1970, 1, 1)).AddSeconds(record.eventTime);
@@ -1028,7 +1034,7 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 byte[] buffer = Encoding.Default.GetBytes(ACCESS_TZ_NAME + "_" + timeZoneNumber.ToString());
                 Buffer.BlockCopy(buffer, 0, timeZone.name, 0, buffer.Length);
-                timeZone.scheduleID = 1;
+                timeZone.scheduleID = timeZoneNumber;
 
                 AccessUtils.DayScheduleBlock dayScheduleBlock = new AccessUtils.DayScheduleBlock();
 
