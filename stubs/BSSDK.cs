@@ -115,7 +115,7 @@ public static class BSSDK
         private readonly Queue<byte[]> _fingers = new Queue<byte[]>();
         internal int LogPosition;
 
-        public Reader(string ip, int port, string firmwareVersion)
+        internal Reader(string ip, int port, string firmwareVersion)
         {
             Ip = ip;
             Port = port;
@@ -130,14 +130,14 @@ public static class BSSDK
         public List<BSLogRecord> LogCache { get; } = new List<BSLogRecord>();
         public Dictionary<int, BSTimeScheduleEx> Schedules { get; } = new Dictionary<int, BSTimeScheduleEx>();
         public Dictionary<int, BSAccessGroupEx> AccessGroups { get; } = new Dictionary<int, BSAccessGroupEx>();
-        public bool DoorLocked { get; set; } = true;
+        public bool DoorLocked { get; internal set; } = true;
         public int Restarts { get; private set; }
 
         // Seconds since 1970 in the reader's local time.
         public int Clock
         {
             get { return (int)(DateTime.Now + _clockOffset - Epoch).TotalSeconds; }
-            set { _clockOffset = Epoch.AddSeconds(value) - DateTime.Now; }
+            internal set { _clockOffset = Epoch.AddSeconds(value) - DateTime.Now; }
         }
 
         public void HoldCard(uint cardID, int cardCustomID)
@@ -167,7 +167,7 @@ public static class BSSDK
             }
         }
 
-        public bool TakeCard(out uint cardID, out int cardCustomID)
+        internal bool TakeCard(out uint cardID, out int cardCustomID)
         {
             lock (Sync)
             {
@@ -179,7 +179,7 @@ public static class BSSDK
             }
         }
 
-        public byte[] TakeFinger()
+        internal byte[] TakeFinger()
         {
             lock (Sync)
             {
@@ -187,7 +187,7 @@ public static class BSSDK
             }
         }
 
-        public void Restart()
+        internal void Restart()
         {
             lock (Sync)
             {
@@ -381,7 +381,11 @@ public static class BSSDK
 
     public static int BS_ReadLog(int handle, int startTime, int endTime, ref int numOfLog, IntPtr logRecord)
     {
-        Call(handle, reader => reader.LogPosition = 0);
+        Call(handle, reader =>
+        {
+            reader.LogPosition = 0;
+            return BS_SUCCESS;
+        });
         return BS_ReadNextLog(handle, startTime, endTime, ref numOfLog, logRecord);
     }
 

@@ -136,8 +136,9 @@ namespace SupremaServer
         public bool ClearAllData(string ip)
         {
             ClearLog(ip);
-            For(ip).Users.Clear();
-            For(ip).UserGroups.Clear();
+            Site site = For(ip);
+            site.Users.Clear();
+            site.UserGroups.Clear();
             return true;
         }
 

@@ -86,7 +86,6 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         [Fact]
         public void SetDeviceTimeSetsTheReaderClockWithTheOffset()
         {
-            _reader.Clock = 0;
             Assert.True(Connect().SetDeviceTime(2));
             Assert.InRange(_reader.Clock - (DateTime.Now.AddHours(2) - new DateTime(1970, 1, 1)).TotalSeconds, -5, 5);
         }
@@ -183,9 +182,9 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         {
             SupremaBioLiteNetDeviceConnector connector = Connect();
             _reader.Identify(7, 55, 1);
-            _reader.Restart();
+            Assert.True(Connect().Restart());
             Assert.Single(connector.GetGeneralLogData(false, DateTime.Now, DateTime.Now).Rows);
-            Assert.Equal(new[] { "connected 7", "connected 7" }, _notices);
+            Assert.Equal(new[] { "connected 7", "connected 7", "connected 7" }, _notices);
         }
 
         [Fact]
@@ -351,7 +350,6 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         public void HttpModeHandsTheReadersClockDoorLogAndRestartOnToTheServer()
         {
             SupremaBioLiteNetDeviceConnector connector = Connect(DeviceConnection.SupremaMode.HTTP);
-            _reader.Clock = 0;
             Assert.True(connector.SetDeviceTime(1));
             Assert.InRange(_reader.Clock - (DateTime.Now.AddHours(1) - new DateTime(1970, 1, 1)).TotalSeconds, -5, 5);
 
