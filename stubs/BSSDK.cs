@@ -10,11 +10,11 @@ public static class BSSDK
     public const int BS_SUCCESS = 0;
     public const int BS_ERR_FAILED = -1;
     public const int BS_ERR_NOT_FOUND = -306;
-    private const int TEMPLATE_SIZE = 384;
-    private const int FINGER_SIZE = TEMPLATE_SIZE * 2;
+    internal const int TEMPLATE_SIZE = 384;
+    internal const int FINGER_SIZE = TEMPLATE_SIZE * 2;
 
     internal static readonly object Sync = new object();
-    private static readonly DateTime Epoch = new DateTime(1970, 1, 1);
+    internal static readonly DateTime Epoch = new DateTime(1970, 1, 1);
     private static readonly Dictionary<string, Reader> _readers = new Dictionary<string, Reader>();
     private static readonly Dictionary<int, Reader> _handles = new Dictionary<int, Reader>();
     private static int _lastHandle;

@@ -60,8 +60,8 @@ namespace SupremaServer
         {
             Site site = For(ip);
             DataTable fingers = AccessUtils.AccessUtils.GenerateFingerTable();
-            for (int i = 0; i < numberOfFingers && (i + 1) * 768 <= templates.Length; i++)
-                fingers.Rows.Add(i, string.Empty, 768, templates.Skip(i * 768).Take(768).ToArray());
+            for (int i = 0; i < numberOfFingers && (i + 1) * BSSDK.FINGER_SIZE <= templates.Length; i++)
+                fingers.Rows.Add(i, string.Empty, BSSDK.FINGER_SIZE, templates.Skip(i * BSSDK.FINGER_SIZE).Take(BSSDK.FINGER_SIZE).ToArray());
             site.Users.LoadDataRow(new object[] { enrollNumber, name, password.ToString(), privilege, enabled, RFIDCardnumber.ToString(), fingers, true, cardCustomID, new DataTable(), new DataTable() }, true);
             site.UserGroups[enrollNumber] = scheduleGroup;
             return true;
@@ -116,7 +116,7 @@ namespace SupremaServer
             }
             foreach (BSSDK.BSLogRecord record in records)
             {
-                DateTime time = new DateTime(1970, 1, 1).AddSeconds(record.eventTime);
+                DateTime time = BSSDK.Epoch.AddSeconds(record.eventTime);
                 if (addHoursInDaylightSavings != 0 && TimeZoneInfo.Local.IsDaylightSavingTime(time))
                     time = time.AddHours(addHoursInDaylightSavings);
                 dt.Rows.Add(record.userID.ToString(), 0, 0, 0, time, "-1", (int)record.tnaEvent);
@@ -147,7 +147,7 @@ namespace SupremaServer
             DateTime time = DateTime.Now;
             if (timeZoneGMT <= 12 && timeZoneGMT >= -12)
                 time = time.AddHours(timeZoneGMT);
-            Reader(ip).Clock = (int)(time - new DateTime(1970, 1, 1)).TotalSeconds;
+            Reader(ip).Clock = (int)(time - BSSDK.Epoch).TotalSeconds;
             return true;
         }
 
@@ -194,13 +194,13 @@ namespace SupremaServer
         public byte[] StartEnroll(string ip, int userId, int fingerID)
         {
             BSSDK.Reader reader = Reader(ip);
-            byte[] template = new byte[768];
+            byte[] template = new byte[BSSDK.FINGER_SIZE];
             for (int i = 0; i < 2; i++)
             {
                 byte[] scan = reader.TakeFinger();
                 if (scan == null)
                     return null;
-                Buffer.BlockCopy(scan, 0, template, i * 384, 384);
+                Buffer.BlockCopy(scan, 0, template, i * BSSDK.TEMPLATE_SIZE, BSSDK.TEMPLATE_SIZE);
             }
             return template;
         }
