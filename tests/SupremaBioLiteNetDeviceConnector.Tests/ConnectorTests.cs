@@ -113,12 +113,12 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         public void GetUserInfoReadsOneUserAndReportsAnUnknownOne()
         {
             SupremaBioLiteNetDeviceConnector connector = Connect();
-            connector.SetCompleteUserInfo(7, "Ana", 4321, true, 0, 555, 1, Templates(1), 3, null);
+            connector.SetCompleteUserInfo(7, "Ana", 4321, false, 1, 555, 2, Templates(2), 3, null);
 
             DataRow row = connector.GetUserInfo(7).Rows[0];
-            Assert.Equal(new object[] { 7, "555", 3 }, new[] { row["EnrollNumber"], row["CardNumber"], row["CardCustomID"] });
-            Assert.StartsWith("4321", (string)row["Password"]);
-            Assert.Equal(Templates(1), ((DataTable)row["FingerPrints"]).Rows[0]["TemplateBytes"]);
+            Assert.Equal(new object[] { 7, "4321", 1, false, "555", 3 },
+                new[] { row["EnrollNumber"], row["Password"], row["Privilege"], row["Enabled"], row["CardNumber"], row["CardCustomID"] });
+            Assert.Equal(Templates(2).Take(768), (byte[])((DataTable)row["FingerPrints"]).Rows[0]["TemplateBytes"]);
 
             Assert.Null(connector.GetUserInfo(9));
             Assert.Equal(new[] { "Nao foi possivel ler o utilizador do terminal Suprema" }, _errors);
@@ -157,7 +157,7 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
             SupremaBioLiteNetDeviceConnector connector = Connect();
             connector.SetCompleteUserInfo(7, "Ana", 4321, true, 0, 555, 1, Templates(1), 1, null);
             Assert.True(connector.SetUserGroup(7, "2", 2));
-            Assert.Equal(0x1000000u, _reader.Users[7].Header.accessGroupMask);
+            Assert.Equal(0xFFFFFF02u, _reader.Users[7].Header.accessGroupMask);
             Assert.Equal(Templates(1), _reader.Users[7].Templates);
             Assert.False(connector.SetUserGroup(9, "2", 2));
         }

@@ -743,7 +743,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 dtFingers.Rows.Add(i,
                                    string.Empty,
                                    TEMPLATE_SIZE * 2,
-                                   templateForFinger);
+                                   templateForFinger.Clone());
             }
 
             int cardCustomId = 1;
@@ -760,9 +760,9 @@ namespace SupremaBioLiteNetDeviceConnector
 
             dt.Rows.Add(userHeader.userID,
                         "",
-                        Encoding.UTF8.GetString(userHeader.password),
-                        (int)userHeader.securityLevel,
-                        true,
+                        Encoding.UTF8.GetString(userHeader.password).Replace("\0", string.Empty),
+                        userHeader.adminLevel == 240 ? 1 : 0,
+                        !Convert.ToBoolean(userHeader.disabled),
                         userHeader.cardID.ToString(),
                         dtFingers.Copy(),
                         true,
@@ -1180,7 +1180,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 }
                 BSSDK.BEUserHdr userHdr = (BSSDK.BEUserHdr)Marshal.PtrToStructure(getUserHeader, typeof(BSSDK.BEUserHdr));
 
-                userHdr.accessGroupMask = 0x1000000;
+                userHdr.accessGroupMask = 0xFFFFFF00 + (uint)userGroup;
 
                 Marshal.FreeHGlobal(getUserHeader);
 
