@@ -110,15 +110,15 @@ namespace SupremaBioLiteNetDeviceConnector
                     BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
                     if (record.userID != 0 && record.eventType != 23)
                     {
-                        DateTime timeWatermark = (new DateTime(1970, 1, 1)).AddSeconds((double)record.eventTime);
-                        if (AddHoursInDaylightSavings != 0 && TimeZoneInfo.Local.IsDaylightSavingTime(timeWatermark))
+                        DateTime logTime = (new DateTime(1970, 1, 1)).AddSeconds((double)record.eventTime);
+                        if (AddHoursInDaylightSavings != 0 && TimeZoneInfo.Local.IsDaylightSavingTime(logTime))
                         {
-                            timeWatermark = timeWatermark.AddHours(AddHoursInDaylightSavings);
+                            logTime = logTime.AddHours(AddHoursInDaylightSavings);
                         }
 
-                        if (timeWatermark.Year > 2000)
+                        if (logTime.Year > 2000)
                         {
-                            UserVerify(this, new DeviceConnVerifyEventArgs(_idDevice, _name, _ip, Convert.ToInt32(record.userID), Convert.ToInt32(record.eventType), timeWatermark, 1, "-1", "-1", Convert.ToInt32(record.tnaEvent), -1));
+                            UserVerify(this, new DeviceConnVerifyEventArgs(_idDevice, _name, _ip, Convert.ToInt32(record.userID), Convert.ToInt32(record.eventType), logTime, 1, "-1", "-1", Convert.ToInt32(record.tnaEvent), -1));
                         }
                     }
                 }
@@ -451,53 +451,53 @@ namespace SupremaBioLiteNetDeviceConnector
                     numberOfFingers = NUMBER_OF_SCANS;
                 }
 
-                BSSDK.BEUserHdr BSSuprema = new BSSDK.BEUserHdr();
-                BSSuprema.fingerChecksum = new UInt16[NUMBER_OF_SCANS];
-                BSSuprema.isDuress = new Byte[NUMBER_OF_SCANS];
-                BSSuprema.cardFlag = 0;
-                BSSuprema.cardVersion = 19;
-                BSSuprema.dualMode = 0;
-                BSSuprema.numOfFinger = (ushort)numberOfFingers;
-                BSSuprema.userID = (uint)enrollNumber;
-                BSSuprema.securityLevel = 260;
-                BSSuprema.opMode = 0;
-                BSSuprema.cardCustomID = 0;
-                BSSuprema.version = 19;
-                BSSuprema.accessGroupMask = 0xFFFFFF00;
-                BSSuprema.accessGroupMask += (uint)scheduleGroup;
+                BSSDK.BEUserHdr userHdr = new BSSDK.BEUserHdr();
+                userHdr.fingerChecksum = new UInt16[NUMBER_OF_SCANS];
+                userHdr.isDuress = new Byte[NUMBER_OF_SCANS];
+                userHdr.cardFlag = 0;
+                userHdr.cardVersion = 19;
+                userHdr.dualMode = 0;
+                userHdr.numOfFinger = (ushort)numberOfFingers;
+                userHdr.userID = (uint)enrollNumber;
+                userHdr.securityLevel = 260;
+                userHdr.opMode = 0;
+                userHdr.cardCustomID = 0;
+                userHdr.version = 19;
+                userHdr.accessGroupMask = 0xFFFFFF00;
+                userHdr.accessGroupMask += (uint)scheduleGroup;
 
-                BSSuprema.cardFlag = 1;
+                userHdr.cardFlag = 1;
 
 
                 try
                 {
-                    BSSuprema.cardCustomID = Convert.ToByte(cardCustomID);
+                    userHdr.cardCustomID = Convert.ToByte(cardCustomID);
                 }
                 catch (Exception ex)
                 {
                     LogMessage("Error converting cardCustomID!", ex);
-                    BSSuprema.cardCustomID = 1;
+                    userHdr.cardCustomID = 1;
                 }
                 try
                 {
-                    BSSuprema.password = new byte[17];
+                    userHdr.password = new byte[17];
 
                     byte[] passwordBuffer = Encoding.Default.GetBytes(password.ToString());
-                    Buffer.BlockCopy(passwordBuffer, 0, BSSuprema.password, 0, passwordBuffer.Length);
+                    Buffer.BlockCopy(passwordBuffer, 0, userHdr.password, 0, passwordBuffer.Length);
                 }
                 catch (Exception ex)
                 {
                     LogMessage("Error converting password!", ex);
-                    BSSuprema.password = new byte[0];
+                    userHdr.password = new byte[0];
                 }
 
                 if (enabled)
                 {
-                    BSSuprema.disabled = 0;
+                    userHdr.disabled = 0;
                 }
                 else
                 {
-                    BSSuprema.disabled = 1;
+                    userHdr.disabled = 1;
                 }
                 for (int i = 0; i < numberOfFingers; i++)
                 {
@@ -507,30 +507,30 @@ namespace SupremaBioLiteNetDeviceConnector
                         fingerChecksum += templates[end];
                     }
 
-                    BSSuprema.fingerChecksum[i] = (ushort)fingerChecksum;
+                    userHdr.fingerChecksum[i] = (ushort)fingerChecksum;
                 }
 
                 if (privilege == 0)
                 {
-                    BSSuprema.adminLevel = 241;
+                    userHdr.adminLevel = 241;
                 }
                 else if (privilege == 1 || privilege == 2 || privilege == 3 || privilege == 14)
                 {
-                    BSSuprema.adminLevel = 240;
+                    userHdr.adminLevel = 240;
                 }
 
-                BSSuprema.cardID = RFIDCardnumber;
+                userHdr.cardID = RFIDCardnumber;
 
 
-                IntPtr BSSuprama1 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSUserHdrEx)));
+                IntPtr sendUserHeader = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSUserHdrEx)));
 
 
-                Marshal.StructureToPtr(BSSuprema, BSSuprama1, true);
+                Marshal.StructureToPtr(userHdr, sendUserHeader, true);
 
 
 
-                int result = BSSDK.BS_EnrollUserBEPlus(this._handle, BSSuprama1, templates);
-                Marshal.FreeHGlobal(BSSuprama1);
+                int result = BSSDK.BS_EnrollUserBEPlus(this._handle, sendUserHeader, templates);
+                Marshal.FreeHGlobal(sendUserHeader);
 
                 if (result != 0)
                 {
@@ -887,18 +887,18 @@ namespace SupremaBioLiteNetDeviceConnector
                     BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt64() + (j * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
                     if (record.userID > 0 && record.userID < Int32.MaxValue)
                     {
-                        DateTime timeWatermark = (new DateTime(1970, 1, 1)).AddSeconds(record.eventTime);
+                        DateTime logTime = (new DateTime(1970, 1, 1)).AddSeconds(record.eventTime);
 
-                        if (AddHoursInDaylightSavings != 0 && TimeZoneInfo.Local.IsDaylightSavingTime(timeWatermark))
+                        if (AddHoursInDaylightSavings != 0 && TimeZoneInfo.Local.IsDaylightSavingTime(logTime))
                         {
-                            timeWatermark = timeWatermark.AddHours(AddHoursInDaylightSavings);
+                            logTime = logTime.AddHours(AddHoursInDaylightSavings);
                         }
 
                         dtGenAttLog.Rows.Add(record.userID.ToString(),
                                              0,
                                              0,
                                              0,
-                                             timeWatermark,
+                                             logTime,
                                              "-1",
                                              Convert.ToInt32(record.tnaEvent));
                     }
@@ -1243,16 +1243,16 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 StopRealTimeReads();
 
-                uint internalFirstID = 0;
-                int internalFormat = 0;
+                uint cardID = 0;
+                int cardFormat = 0;
 
-                int result = BSSDK.BS_ReadCardIDEx(this._handle, ref internalFirstID, ref internalFormat);
+                int result = BSSDK.BS_ReadCardIDEx(this._handle, ref cardID, ref cardFormat);
                 if (result != 0)
                 {
                     throw new System.Exception("Error BSSDK.BS_ReadCardIDEx : " + result);
                 }
 
-                this.RFIDCardVerify(this, new RFIDCardVerifyEventArgs(this._idDevice, this._name, this._ip, internalFirstID, Convert.ToUInt32(internalFormat)));
+                this.RFIDCardVerify(this, new RFIDCardVerifyEventArgs(this._idDevice, this._name, this._ip, cardID, Convert.ToUInt32(cardFormat)));
 
                 StartRealTimeReads();
                 return true;
@@ -1286,10 +1286,10 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 StopRealTimeReads();
 
-                uint internalFirstID = 0;
-                int internalFormat = 0;
+                uint cardID = 0;
+                int cardFormat = 0;
 
-                int result = BSSDK.BS_ReadCardIDEx(this._handle, ref internalFirstID, ref internalFormat);
+                int result = BSSDK.BS_ReadCardIDEx(this._handle, ref cardID, ref cardFormat);
                 if (result != 0)
                 {
                     throw new System.Exception("Error BSSDK.BS_ReadCardIDEx : " + result);
@@ -1299,7 +1299,7 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 StartRealTimeReads();
 
-                return internalFirstID + ";" + internalFormat;
+                return cardID + ";" + cardFormat;
             }
             catch (Exception ex)
             {
