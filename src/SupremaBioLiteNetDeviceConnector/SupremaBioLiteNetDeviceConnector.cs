@@ -81,7 +81,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 intervalRealTime = 1500;
             _intervalTimerRealTime = intervalRealTime;
             LoadInitialData();
-            _timeTrackDeviceType = (DeviceConnections.DeviceConnection.TimeTrackDevicesType)TimeTrackDevicesType.SUPREMABIOLITE;
+            _timeTrackDeviceType = TimeTrackDevicesType.SUPREMABIOLITE;
             _deviceType = DeviceConnections.DeviceConnection.DevicesType.SUPREMABIOLITE;
             
             if (!_supremaInitSDK)
@@ -93,7 +93,7 @@ namespace SupremaBioLiteNetDeviceConnector
         private void LoadInitialData()
         {
             _realTimeLog = new System.Timers.Timer();
-            _realTimeLog.Interval = (double)this._intervalTimerRealTime;
+            _realTimeLog.Interval = this._intervalTimerRealTime;
             _realTimeLog.Elapsed += new ElapsedEventHandler(_realTimeLog_Elapsed);
         }
 
@@ -102,15 +102,14 @@ namespace SupremaBioLiteNetDeviceConnector
             try
             {
                 IntPtr pLogRecord = Marshal.AllocHGlobal(128 * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
-                BSSDK.BSLogRecord[] bsLogRecord = new BSSDK.BSLogRecord[128];
                 int nLogCount = 0;
-                int result = BSSDK.BS_ReadLogCache(_handle, ref nLogCount, pLogRecord);
+                BSSDK.BS_ReadLogCache(_handle, ref nLogCount, pLogRecord);
                 for (int i = 0; i < nLogCount; i++)
                 {
                     BSSDK.BSLogRecord record = (BSSDK.BSLogRecord)Marshal.PtrToStructure(new IntPtr(pLogRecord.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)))), typeof(BSSDK.BSLogRecord));
                     if (record.userID != 0 && record.eventType != 23)
                     {
-                        DateTime logTime = (new DateTime(1970, 1, 1)).AddSeconds((double)record.eventTime);
+                        DateTime logTime = (new DateTime(1970, 1, 1)).AddSeconds(record.eventTime);
                         if (AddHoursInDaylightSavings != 0 && TimeZoneInfo.Local.IsDaylightSavingTime(logTime))
                         {
                             logTime = logTime.AddHours(AddHoursInDaylightSavings);
@@ -437,8 +436,6 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 Thread.Sleep(200);
 
-                byte[] fingerPrintTemplate = new byte[TEMPLATE_SIZE];
-
                 if (templates.Length == 0)
                 {
                     templates = new byte[TEMPLATE_SIZE * 2];
@@ -594,7 +591,6 @@ namespace SupremaBioLiteNetDeviceConnector
                 StopRealTimeReads();
 
                 DataTable dt = AccessUtils.AccessUtils.GenerateUserInformationTable();
-                DataTable dtFingerTemplates = new DataTable();
 
                 int nUserCount = 0;
                 int nAdminCount = 0;
@@ -609,7 +605,7 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 IntPtr pUserAllData = Marshal.AllocHGlobal(nUserCount * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)));
                 result = BSSDK.BS_GetAllUserInfoBEPlus(this._handle, pUserAllData, ref nUserCount);
-                if (result != 0 && result != -306)
+                if (result != 0 && result != BSSDK.BS_ERR_NOT_FOUND)
                 {
                     LogMessage("Error: BS_GetAllUserInfoBEPlus: " + result);
                     Marshal.FreeHGlobal(pUserAllData);
@@ -618,7 +614,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 for (int i = 0; i < nUserCount; i++)
                 {
                     userHdrs[i] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(pUserAllData.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)))), typeof(BSSDK.BEUserHdr));
-                    dtFingerTemplates = GetUserTemplates(userHdrs[i].userID, userHdrs[i].numOfFinger);
+                    DataTable dtFingerTemplates = GetUserTemplates(userHdrs[i].userID, userHdrs[i].numOfFinger);
 
                     int accessLevel = 0;
                     if (userHdrs[i].adminLevel == 241)
@@ -792,7 +788,6 @@ namespace SupremaBioLiteNetDeviceConnector
                     return this._supremaServer.FirmwareVersion(this._ip);
                 }
 
-                string firmware = string.Empty;
                 IntPtr sysInfoHdr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSSDK.BSSysInfoConfig)));
                 if (BSSDK.BS_ReadSysInfoConfig(this._handle, sysInfoHdr) != 0)
                 {
@@ -800,9 +795,8 @@ namespace SupremaBioLiteNetDeviceConnector
                     throw new System.Exception();
                 }
 
-                BSSDK.BSSysInfoConfig sysInfo = new BSSDK.BSSysInfoConfig();
-                sysInfo = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(sysInfoHdr, typeof(BSSDK.BSSysInfoConfig));
-                firmware = sysInfo.firmwareVersion;
+                BSSDK.BSSysInfoConfig sysInfo = (BSSDK.BSSysInfoConfig)Marshal.PtrToStructure(sysInfoHdr, typeof(BSSDK.BSSysInfoConfig));
+                string firmware = sysInfo.firmwareVersion;
 
                 Marshal.FreeHGlobal(sysInfoHdr);
 
@@ -983,7 +977,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 delayTime.Elapsed += new ElapsedEventHandler(delayTime_Elapsed);
                 try
                 {
-                    int result = BSSDK.BS_RelayControlEx(this._handle, 0, 0, false);
+                    BSSDK.BS_RelayControlEx(this._handle, 0, 0, false);
                     delayTime.Start();
                     return true;
                 }
@@ -1004,7 +998,7 @@ namespace SupremaBioLiteNetDeviceConnector
         private void delayTime_Elapsed(object sender, ElapsedEventArgs e)
         {
             ((System.Timers.Timer)sender).Stop();
-            int result = BSSDK.BS_RelayControlEx(this._handle, 0, 0, true);
+            BSSDK.BS_RelayControlEx(this._handle, 0, 0, true);
         }
 
         public override bool SetTZInfo(int timeZoneNumber, Hashtable weekTimeZone)
@@ -1036,7 +1030,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 Buffer.BlockCopy(buffer, 0, timeZone.name, 0, buffer.Length);
                 timeZone.scheduleID = timeZoneNumber;
 
-                AccessUtils.DayScheduleBlock dayScheduleBlock = new AccessUtils.DayScheduleBlock();
+                AccessUtils.DayScheduleBlock dayScheduleBlock;
 
 
                 int weekDay = -1;
@@ -1469,7 +1463,7 @@ namespace SupremaBioLiteNetDeviceConnector
             }
 
             int result = BSSDK.BS_DeleteUser(this._handle, Convert.ToUInt32(dwEnrollnumber));
-            if (result == 0 || result == -306) // -306 = nao existe: Isso acontece para TA's ja desatualizados, como o dispositivo nao esta mais na base de dados do server isto fica "infinito"
+            if (result == 0 || result == BSSDK.BS_ERR_NOT_FOUND) // -306 = nao existe: Isso acontece para TA's ja desatualizados, como o dispositivo nao esta mais na base de dados do server isto fica "infinito"
                 return true;
 
             this.ErrorConnectingDevice(this, new DeviceConnections.DeviceConnErrorEventArgs(_idDevice, _name, _ip, System.DateTime.Now, "Nao foi possivel apagar o utilizador " + dwEnrollnumber));
@@ -1556,7 +1550,6 @@ namespace SupremaBioLiteNetDeviceConnector
                 }
 
 
-                string strtemplate = string.Empty;
                 byte[] curTemplate = new byte[TEMPLATE_SIZE];
 
                 int ret = 0;
@@ -1604,7 +1597,6 @@ namespace SupremaBioLiteNetDeviceConnector
                     return this._templateFinal;
                 }
 
-                string strtemplate = string.Empty;
                 byte[] curTemplate = new byte[TEMPLATE_SIZE];
 
                 _templateFinal = new byte[TEMPLATE_SIZE * NUMBER_OF_SCANS];
@@ -1642,7 +1634,6 @@ namespace SupremaBioLiteNetDeviceConnector
         {
             try
             {
-                string strtemplate = string.Empty;
                 byte[] curTemplate = new byte[TEMPLATE_SIZE];
 
                 byte[] _templateFinal = new byte[TEMPLATE_SIZE * NUMBER_OF_SCANS];
