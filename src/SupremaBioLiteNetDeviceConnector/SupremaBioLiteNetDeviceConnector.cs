@@ -99,9 +99,10 @@ namespace SupremaBioLiteNetDeviceConnector
 
         private void _realTimeLog_Elapsed(object sender, ElapsedEventArgs e)
         {
+            IntPtr pLogRecord = IntPtr.Zero;
             try
             {
-                IntPtr pLogRecord = Marshal.AllocHGlobal(128 * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
+                pLogRecord = Marshal.AllocHGlobal(128 * Marshal.SizeOf(typeof(BSSDK.BSLogRecord)));
                 int nLogCount = 0;
                 BSSDK.BS_ReadLogCache(_handle, ref nLogCount, pLogRecord);
                 for (int i = 0; i < nLogCount; i++)
@@ -121,11 +122,14 @@ namespace SupremaBioLiteNetDeviceConnector
                         }
                     }
                 }
-                Marshal.FreeHGlobal(pLogRecord);
             }
             catch (Exception ex)
             {
                 LogMessage("Error _realTimeLog_Elapsed on device" + _name, ex);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pLogRecord);
             }
         }
 
@@ -185,6 +189,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 if (result != 0)
                 {
                     LogMessage("BSSDK.BS_SetDeviceID:  " + result);
+                    BSSDK.BS_CloseSocket(this._handle);
                     throw new Exception("BS_SetDeviceID");
                 }
                 result = BSSDK.BS_ClearLogCache(this._handle);
@@ -615,6 +620,11 @@ namespace SupremaBioLiteNetDeviceConnector
                 {
                     userHdrs[i] = (BSSDK.BEUserHdr)Marshal.PtrToStructure(new IntPtr(pUserAllData.ToInt64() + (i * Marshal.SizeOf(typeof(BSSDK.BEUserHdr)))), typeof(BSSDK.BEUserHdr));
                     DataTable dtFingerTemplates = GetUserTemplates(userHdrs[i].userID, userHdrs[i].numOfFinger);
+                    if (dtFingerTemplates == null)
+                    {
+                        Marshal.FreeHGlobal(pUserAllData);
+                        throw new System.Exception();
+                    }
 
                     int accessLevel = 0;
                     if (userHdrs[i].adminLevel == 241)
@@ -843,6 +853,7 @@ namespace SupremaBioLiteNetDeviceConnector
                     Disconnect();
                     Thread.Sleep(2000);
                     ConnectEthernet();
+                    StopRealTimeReads();
                     Thread.Sleep(2000);
                     result = BSSDK.BS_GetLogCount(this._handle, ref count);
                 }
@@ -977,7 +988,10 @@ namespace SupremaBioLiteNetDeviceConnector
                 delayTime.Elapsed += new ElapsedEventHandler(delayTime_Elapsed);
                 try
                 {
-                    BSSDK.BS_RelayControlEx(this._handle, 0, 0, false);
+                    if (BSSDK.BS_RelayControlEx(this._handle, 0, 0, false) != 0)
+                    {
+                        throw new System.Exception();
+                    }
                     delayTime.Start();
                     return true;
                 }
@@ -1067,7 +1081,10 @@ namespace SupremaBioLiteNetDeviceConnector
 
                 ArrayList timeZoneIds = new ArrayList();
                 timeZoneIds.Add(timeZoneNumber);
-                SetGroupTZ(timeZoneNumber, timeZoneIds);
+                if (!SetGroupTZ(timeZoneNumber, timeZoneIds))
+                {
+                    throw new System.Exception();
+                }
 
                 StartRealTimeReads();
                 return true;
@@ -2085,7 +2102,7 @@ namespace SupremaBioLiteNetDeviceConnector
                 this._lastError = LastError.COMMUNICATION_ERROR;
                 this._lastErrorString = GetStringFromLastError();
                 ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(_idDevice, _name, _ip, DateTime.Now, _lastErrorString));
-                return true;
+                return false;
             }
         }
 

@@ -25,9 +25,9 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         private RFIDCardVerifyEventArgs _card;
         private EnrollFingerUSBEventArgs _enrolled;
 
-        private SupremaBioLiteNetDeviceConnector Create(DeviceConnection.SupremaMode mode, int port = Port, bool realTime = false)
+        private SupremaBioLiteNetDeviceConnector Create(DeviceConnection.SupremaMode mode, int port = Port, bool realTime = false, string ip = Ip)
         {
-            SupremaBioLiteNetDeviceConnector connector = new SupremaBioLiteNetDeviceConnector("7", "Entrada", "Portaria", 1, Ip, port, 100, (int)mode, new SupremaServer.SupremaServer(),
+            SupremaBioLiteNetDeviceConnector connector = new SupremaBioLiteNetDeviceConnector("7", "Entrada", "Portaria", 1, ip, port, 100, (int)mode, new SupremaServer.SupremaServer(),
                 true, true, false, false, false, false, 0, false, 0, 0, 0, false, false, 0, realTime);
             connector.ConnectedDevice += (sender, id) => _notices.Add("connected " + id);
             connector.DisconnectedDevice += (sender, id) => _notices.Add("disconnected " + id);
@@ -180,11 +180,15 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         [Fact]
         public void LogDownloadReconnectsWhenTheLogCountFails()
         {
-            SupremaBioLiteNetDeviceConnector connector = Connect();
             _reader.Identify(7, 55, 1);
+            SupremaBioLiteNetDeviceConnector connector = Connect(DeviceConnection.SupremaMode.TCP, true);
             Assert.True(Connect().Restart());
-            Assert.Single(connector.GetGeneralLogData(false, DateTime.Now, DateTime.Now).Rows);
+            connector.ConnectedDevice += (sender, id) => _reader.Identify(8, 55, 1);
+            Assert.Equal(2, connector.GetGeneralLogData(false, DateTime.Now, DateTime.Now).Rows.Count);
             Assert.Equal(new[] { "connected 7", "connected 7", "connected 7" }, _notices);
+            Assert.Empty(_verified);
+            WaitFor(() => _verified.Count > 0);
+            Assert.Equal(8, Assert.Single(_verified).EnrollNumber);
         }
 
         [Fact]
@@ -224,9 +228,14 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
         [Fact]
         public void UnlockDoorReleasesAndLocksAgainAfterTheDelay()
         {
-            Assert.True(Connect().UnlockDoor(300, 1));
+            SupremaBioLiteNetDeviceConnector connector = Connect();
+            Assert.True(connector.UnlockDoor(300, 1));
             Assert.False(_reader.DoorLocked);
             WaitFor(() => _reader.DoorLocked);
+            Assert.True(_reader.DoorLocked);
+
+            Assert.True(Connect().Restart());
+            Assert.False(connector.UnlockDoor(300, 1));
             Assert.True(_reader.DoorLocked);
         }
 
@@ -398,6 +407,9 @@ namespace SupremaBioLiteNetDeviceConnector.Tests
             Assert.True(connector.ClearAllData());
             Assert.Equal("firmware=1.2.3;users=0;logs=0", connector.ReadSystemInfo());
             Assert.Empty(_errors);
+
+            Assert.False(Create(DeviceConnection.SupremaMode.HTTP, Port, false, "127.0.0.2").SetConfigurations(false, true, true, "127.0.0.2", "", "", "127.0.0.1", "9000"));
+            Assert.Equal(new[] { "Erro de comunicacao com o terminal" }, _errors);
         }
     }
 }
